@@ -418,6 +418,14 @@ namespace DALBEREX
     }
 
     /// <summary>
+    /// Reply to the rewards order. OrderId is the id the service gave the new order.
+    /// </summary>
+    public class ProfileRewardsResponse
+    {
+        public string OrderId { get; set; }
+    }
+
+    /// <summary>
     /// Request form of the custom data group, name and value pairs only.
     /// </summary>
     public class profileOrderCustomDataGroup
