@@ -1,0 +1,116 @@
+using System.Linq;
+using Obvifen.MMS.Entities.Participant;
+using Obvifen.MMS.Entities.PointsBank;
+using Xunit;
+
+namespace DALBEREX.Tests
+{
+    /// <summary>
+    /// One test a job, each through IPointsBankImpl against the service stand-in.
+    /// </summary>
+    [Collection("DALBEREX service")]
+    public class JobTests
+    {
+        const string Dev = "700100004:0d7e3f2a-4b6c-4d8e-9fa0-1b2c3d4e5f60";
+        const string Eve = "700100005:1e8f4a3b-5c7d-4e9f-a0b1-2c3d4e5f6071";
+        const string Finn = "700100006:2f9a5b4c-6d8e-4fa0-b1c2-3d4e5f607182";
+
+        [Fact]
+        public void AccountInfo_maps_profile_and_balance_found_by_the_reward_id()
+        {
+            var result = Host.Call((b, d) => b.AccountInfo(d), new ParticipantIdentity { accountIdentifier = "700100001:stale" });
+
+            Assert.Equal(200, result.status.StatusCode);
+            Assert.Equal(Host.Ann, result.participant.participantIdentity.accountIdentifier);
+            Assert.Equal("5000", result.participant.pointBalance.pointBalance);
+            var contact = result.participant.contactInformation.contactInformation;
+            Assert.Equal("Ann", contact.contactName.firstName);
+            Assert.Equal("Rivers", contact.contactName.lastName);
+            Assert.Equal("12 Harbour Road", contact.addresses.Single().addressLine1);
+            Assert.Equal("OR", contact.addresses.Single().stateProvince);
+            Assert.Equal("5035550101", contact.contactNumbers.Single().phoneNumber);
+            Assert.Equal("ann.rivers@example.com", contact.emailAddress);
+            var parm = result.participant.participantIdentity.accountParms.Single();
+            Assert.Equal("providerTransactionId", parm.parmName);
+            Assert.False(string.IsNullOrEmpty(parm.parmValue));
+        }
+
+        [Fact]
+        public void Demographics_maps_the_contact_details()
+        {
+            var result = Host.Call((b, d) => b.Demographics(d), new ParticipantIdentity { accountIdentifier = Host.Ann });
+
+            Assert.Equal(200, result.status.StatusCode);
+            var contact = result.participant.contactInformation.contactInformation;
+            Assert.Equal("Ann", contact.contactName.firstName);
+            Assert.Equal("Portland", contact.addresses.Single().city);
+            Assert.Equal("5035550101", contact.contactNumbers.Single().phoneNumber);
+            Assert.Equal("ann.rivers@example.com", contact.emailAddress);
+            Assert.Null(result.participant.pointBalance.pointBalance);
+        }
+
+        [Fact]
+        public void PointBalance_reads_the_balance_by_the_profile_id()
+        {
+            Assert.Equal("5000", Host.Balance("not-an-account:2737af86-e1c6-47ac-9c73-4d510dc75fdf"));
+        }
+
+        [Fact]
+        public void RedeemPoints_takes_the_order_points_off_the_balance()
+        {
+            decimal before = decimal.Parse(Host.Balance(Dev));
+
+            var result = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Dev));
+
+            Assert.Equal(200, result.status.StatusCode);
+            Assert.False(string.IsNullOrEmpty(result.transactionInformation.transactionReferenceCode));
+            Assert.False(string.IsNullOrEmpty(result.transactionInformation.providerTransactionId));
+            Assert.Equal(before - 1500, decimal.Parse(Host.Balance(Dev)));
+        }
+
+        [Fact]
+        public void CancelPoints_puts_the_order_points_back()
+        {
+            decimal before = decimal.Parse(Host.Balance(Eve));
+            string orderId = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Eve)).transactionInformation.transactionReferenceCode;
+
+            var result = Host.Call((b, d) => b.CancelPoints(d), Host.Cancel(Eve, orderId));
+
+            Assert.Equal(200, result.status.StatusCode);
+            Assert.Equal(orderId, result.transactionInformation.transactionReferenceCode);
+            Assert.Equal(before, decimal.Parse(Host.Balance(Eve)));
+        }
+
+        [Fact]
+        public void ReturnPoints_is_carried_out_as_a_cancel()
+        {
+            decimal before = decimal.Parse(Host.Balance(Finn));
+            string orderId = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Finn)).transactionInformation.transactionReferenceCode;
+            var cancel = Host.Cancel(Finn, orderId).cancelDetails;
+            var request = new ReturnPointsSearchOptions
+            {
+                participantIdentity = new ParticipantIdentity { accountIdentifier = Finn },
+                returnDetails = new ReturnDetails
+                {
+                    returnInformation = new ReturnInformation { invoiceId = "INV-2", originalTransactionReferenceCode = orderId },
+                    returnOrderInformation = cancel.cancelOrderInformation
+                }
+            };
+
+            var result = Host.Call((b, d) => b.ReturnPoints(d), request);
+
+            Assert.Equal(200, result.status.StatusCode);
+            Assert.Equal(orderId, result.transactionInformation.transactionReferenceCode);
+            Assert.Equal(before, decimal.Parse(Host.Balance(Finn)));
+        }
+
+        [Fact]
+        public void IssuePoints_answers_not_implemented()
+        {
+            var result = Host.Call((b, d) => b.IssuePoints(d), new IssuePointsSearchOptions());
+
+            Assert.Equal(501, result.status.StatusCode);
+            Assert.Equal("Not Implemented", result.status.StatusMessage);
+        }
+    }
+}
