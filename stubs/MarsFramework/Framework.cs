@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using Obvifen.MMS.Entities.Core;
-using Obvifen.MMS.Entities.Participant;
 using Obvifen.MMS.Entities.Performance;
 using Obvifen.MMS.Entities.Performance.Interfaces;
 using Obvifen.MMS.Entities.PointsBank;

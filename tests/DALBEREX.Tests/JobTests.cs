@@ -86,14 +86,13 @@ namespace DALBEREX.Tests
         {
             decimal before = decimal.Parse(Host.Balance(Finn));
             string orderId = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Finn)).transactionInformation.transactionReferenceCode;
-            var cancel = Host.Cancel(Finn, orderId).cancelDetails;
             var request = new ReturnPointsSearchOptions
             {
                 participantIdentity = new ParticipantIdentity { accountIdentifier = Finn },
                 returnDetails = new ReturnDetails
                 {
                     returnInformation = new ReturnInformation { invoiceId = "INV-2", originalTransactionReferenceCode = orderId },
-                    returnOrderInformation = cancel.cancelOrderInformation
+                    returnOrderInformation = new OrderInformation { originalOrderId = "ORD-1", currentOrderId = "ORD-1" }
                 }
             };
 
