@@ -475,9 +475,9 @@ namespace DALBEREX
                 if (getPointBalanceResponse.PoolingPointsBalance != null && getPointBalanceResponse.PoolingPointsBalance.Count > 0)
                 {
                     // A positive pooling balance takes precedence. Otherwise the first plain
-                    // points balance is used, and 0 if that list is null. Example: pooling 0 and
+                    // points balance is used, and 0 if that list is null or empty. Example: pooling 0 and
                     // points 500 gives 500; pooling 1200 and points 500 gives 1200.
-                    getProfileResponse.PointAmount = (getPointBalanceResponse.PoolingPointsBalance[0].PointAmount > 0) ? getPointBalanceResponse.PoolingPointsBalance[0].PointAmount : getPointBalanceResponse.PointsBalance?[0]?.PointAmount ?? 0;
+                    getProfileResponse.PointAmount = (getPointBalanceResponse.PoolingPointsBalance[0].PointAmount > 0) ? getPointBalanceResponse.PoolingPointsBalance[0].PointAmount : getPointBalanceResponse.PointsBalance?.FirstOrDefault()?.PointAmount ?? 0;
                 }
                 else if (getPointBalanceResponse.PointsBalance != null && getPointBalanceResponse.PointsBalance.Count > 0)
                 {
@@ -583,9 +583,9 @@ namespace DALBEREX
                         response.participant.contactInformation.contactInformation.contactName.firstName = getProfileResponse.FirstName;
                         response.participant.contactInformation.contactInformation.contactName.lastName = getProfileResponse.LastName;
 
-                        // Only the first address, phone and email are mapped. A non-null but empty
-                        // list would throw on index 0.
-                        if (getProfileResponse.Addresses != null)
+                        // Only the first address, phone and email are mapped. A null or empty list
+                        // maps none.
+                        if (getProfileResponse.Addresses != null && getProfileResponse.Addresses.Count > 0)
                         {
                             response.participant.contactInformation.contactInformation.addresses = new Collection<Address>();
                             Address address = new Address();
@@ -596,17 +596,17 @@ namespace DALBEREX
                             address.stateProvince = getProfileResponse.Addresses[0].StateCode;
                             response.participant.contactInformation.contactInformation.addresses.Add(address);
                         }
-                        if (getProfileResponse.Phones != null)
+                        if (getProfileResponse.Phones != null && getProfileResponse.Phones.Count > 0)
                         {
                             response.participant.contactInformation.contactInformation.contactNumbers = new Collection<ContactNumber>();
                             ContactNumber phone = new ContactNumber();
                             phone.phoneNumber = getProfileResponse.Phones[0].PhoneNumber;
                             response.participant.contactInformation.contactInformation.contactNumbers.Add(phone);
                         }
-                        // When no email list is present, the account info result gets an empty
+                        // When no email is present, the account info result gets an empty
                         // string here, while Demographics leaves emailAddress unset.
                         response.participant.contactInformation.contactInformation.emailAddress =
-                            getProfileResponse.Emails != null ? getProfileResponse.Emails[0].EmailAddress : "";
+                            getProfileResponse.Emails != null && getProfileResponse.Emails.Count > 0 ? getProfileResponse.Emails[0].EmailAddress : "";
 
                         response.participant.participantIdentity.accountParms = new Collection<AccountParm>();
                         response.participant.participantIdentity.accountParms.Add(new AccountParm
@@ -1092,7 +1092,7 @@ namespace DALBEREX
                         response.participant.contactInformation.contactInformation.contactName.firstName = getProfileResponse.FirstName;
                         response.participant.contactInformation.contactInformation.contactName.lastName = getProfileResponse.LastName;
 
-                        if (getProfileResponse.Addresses != null)
+                        if (getProfileResponse.Addresses != null && getProfileResponse.Addresses.Count > 0)
                         {
                             response.participant.contactInformation.contactInformation.addresses = new Collection<Address>();
                             Address address = new Address();
@@ -1104,7 +1104,7 @@ namespace DALBEREX
                             response.participant.contactInformation.contactInformation.addresses.Add(address);
                         }
 
-                        if (getProfileResponse.Phones != null)
+                        if (getProfileResponse.Phones != null && getProfileResponse.Phones.Count > 0)
                         {
                             response.participant.contactInformation.contactInformation.contactNumbers = new Collection<ContactNumber>();
                             ContactNumber phone = new ContactNumber();
@@ -1112,7 +1112,7 @@ namespace DALBEREX
                             response.participant.contactInformation.contactInformation.contactNumbers.Add(phone);
                         }
 
-                        if (getProfileResponse.Emails != null)
+                        if (getProfileResponse.Emails != null && getProfileResponse.Emails.Count > 0)
                         {
                             response.participant.contactInformation.contactInformation.emailAddress = getProfileResponse.Emails[0].EmailAddress;
                         }
@@ -1333,7 +1333,7 @@ namespace DALBEREX
                                 // text. A positive pooling amount wins, otherwise the first plain
                                 // balance, otherwise "0". If neither list has entries,
                                 // pointBalance stays unset.
-                                response.participant.pointBalance.pointBalance = (getPointBalanceResponse.PoolingPointsBalance[0].PointAmount > 0) ? getPointBalanceResponse.PoolingPointsBalance[0].PointAmount.ToString() : getPointBalanceResponse.PointsBalance?[0]?.PointAmount.ToString() ?? "0";
+                                response.participant.pointBalance.pointBalance = (getPointBalanceResponse.PoolingPointsBalance[0].PointAmount > 0) ? getPointBalanceResponse.PoolingPointsBalance[0].PointAmount.ToString() : getPointBalanceResponse.PointsBalance?.FirstOrDefault()?.PointAmount.ToString() ?? "0";
                             }
                             else if (getPointBalanceResponse.PointsBalance != null && getPointBalanceResponse.PointsBalance.Count > 0)
                             {

@@ -28,7 +28,7 @@ namespace PointsService
         public string CountryCode { get; set; }
         public string Phone { get; set; }
         public string Email { get; set; }
-        public decimal Points { get; set; }
+        public decimal? Points { get; set; }
         public decimal? PoolingPoints { get; set; }
     }
 
@@ -219,9 +219,9 @@ namespace PointsService
                 m.ProgramCode,
                 m.FirstName,
                 m.LastName,
-                Addresses = new[] { new { m.ProfileId, m.AddressLine1, m.City, m.StateCode, m.PostalCode, m.CountryCode, IsPreferred = true } },
-                Phones = new[] { new { PhoneNumber = m.Phone, IsPreferred = true } },
-                Emails = new[] { new { EmailAddress = m.Email, IsPreferred = true } },
+                Addresses = new[] { new { m.ProfileId, m.AddressLine1, m.City, m.StateCode, m.PostalCode, m.CountryCode, IsPreferred = true } }.Where(a => a.AddressLine1 != null),
+                Phones = new[] { new { PhoneNumber = m.Phone, IsPreferred = true } }.Where(p => p.PhoneNumber != null),
+                Emails = new[] { new { EmailAddress = m.Email, IsPreferred = true } }.Where(e => e.EmailAddress != null),
                 JsonExternalData = new { m.AccountNumber }
             };
         }
@@ -232,7 +232,7 @@ namespace PointsService
             {
                 m.ProfileId,
                 CanRedeem = true,
-                PointsBalance = new[] { new { PointAmount = m.Points, PointTypeCode = "PTS" } },
+                PointsBalance = new[] { new { PointAmount = m.Points, PointTypeCode = "PTS" } }.Where(b => b.PointAmount != null),
                 PoolingPointsBalance = m.PoolingPoints == null ? null : new[] { new { PointAmount = m.PoolingPoints.Value, PointTypeCode = "PTS" } }
             };
         }
@@ -251,7 +251,7 @@ namespace PointsService
                 throw new Refusal(400, "INVALID_ORDER", "The order is not valid.", fieldErrors.ToArray());
             decimal points = lines.Sum(l => (decimal)l.VariablePoint);
             order.FromPooling = m.PoolingPoints > 0;
-            if (points > (order.FromPooling ? m.PoolingPoints.Value : m.Points))
+            if (points > (order.FromPooling ? m.PoolingPoints.Value : m.Points ?? 0))
                 throw new Refusal(400, "INSUFFICIENT_POINTS", "The points balance does not cover the order.");
             if (order.FromPooling)
                 m.PoolingPoints -= points;

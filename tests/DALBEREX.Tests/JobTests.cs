@@ -14,6 +14,8 @@ namespace DALBEREX.Tests
         const string Dev = "700100004:0d7e3f2a-4b6c-4d8e-9fa0-1b2c3d4e5f60";
         const string Eve = "700100005:1e8f4a3b-5c7d-4e9f-a0b1-2c3d4e5f6071";
         const string Finn = "700100006:2f9a5b4c-6d8e-4fa0-b1c2-3d4e5f607182";
+        // A zero pooling balance, an empty points balance list and empty address, phone and email lists.
+        const string Gus = "700100007:3a0b6c5d-7e9f-4ab1-c2d3-4e5f60718293";
 
         [Fact]
         public void AccountInfo_maps_profile_and_balance_found_by_the_reward_id()
@@ -33,6 +35,13 @@ namespace DALBEREX.Tests
             var parm = result.participant.participantIdentity.accountParms.Single();
             Assert.Equal("providerTransactionId", parm.parmName);
             Assert.False(string.IsNullOrEmpty(parm.parmValue));
+
+            var empty = Host.Call((b, d) => b.AccountInfo(d), new ParticipantIdentity { accountIdentifier = Gus });
+            Assert.Equal(200, empty.status.StatusCode);
+            Assert.Equal("0", empty.participant.pointBalance.pointBalance);
+            Assert.Null(empty.participant.contactInformation.contactInformation.addresses);
+            Assert.Null(empty.participant.contactInformation.contactInformation.contactNumbers);
+            Assert.Equal("", empty.participant.contactInformation.contactInformation.emailAddress);
         }
 
         [Fact]
@@ -47,12 +56,18 @@ namespace DALBEREX.Tests
             Assert.Equal("5035550101", contact.contactNumbers.Single().phoneNumber);
             Assert.Equal("ann.rivers@example.com", contact.emailAddress);
             Assert.Null(result.participant.pointBalance.pointBalance);
+
+            var empty = Host.Call((b, d) => b.Demographics(d), new ParticipantIdentity { accountIdentifier = Gus });
+            Assert.Equal(200, empty.status.StatusCode);
+            Assert.Equal("Gus", empty.participant.contactInformation.contactInformation.contactName.firstName);
+            Assert.Null(empty.participant.contactInformation.contactInformation.emailAddress);
         }
 
         [Fact]
         public void PointBalance_reads_the_balance_by_the_profile_id()
         {
             Assert.Equal("5000", Host.Balance("not-an-account:2737af86-e1c6-47ac-9c73-4d510dc75fdf"));
+            Assert.Equal("0", Host.Balance(Gus));
         }
 
         [Fact]
