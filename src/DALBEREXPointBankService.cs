@@ -1673,6 +1673,7 @@ namespace DALBEREX
             serviceCallStatus = new ServiceStatus();
             string action = string.Empty;
             string response = string.Empty;
+            string correlationText = string.Empty;
             string pointProgram = string.Empty;
 
             try
@@ -1716,17 +1717,21 @@ namespace DALBEREX
                         {
                             using (StreamReader reader = new StreamReader(errorStream))
                             {
-                                // The CorrelationId header is appended to the error text, so it
-                                // appears in the log and in the display message when the text is
-                                // not JSON.
-                                response = reader.ReadToEnd() + "| CorrelationId: " + responseWithError.Headers["CorrelationId"];
+                                // The CorrelationId header is appended to the error text after it
+                                // is parsed, so it appears in the log, and in the display message
+                                // when the text is not JSON.
+                                response = reader.ReadToEnd();
                             }
                         }
                         if (string.IsNullOrEmpty(response))
-                            response = webException.Message + "| CorrelationId: " + responseWithError.Headers["CorrelationId"];
+                            response = webException.Message;
+                        correlationText = "| CorrelationId: " + responseWithError.Headers["CorrelationId"];
                     }
 
                     serviceCallStatus = GetMarsStatusFromDALBEREXResponse(response);
+                    if (serviceCallStatus.DisplayMessage == response)
+                        serviceCallStatus.DisplayMessage += correlationText;
+                    response += correlationText;
                     #region Log
                     EventServiceHelper.MakeLogEntry("Error message from DALBEREX for " + action, providerEvent, AppDomain.CurrentDomain.FriendlyName, response, Severity.Error);
                     #endregion Log
