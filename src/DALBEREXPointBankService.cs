@@ -550,15 +550,15 @@ namespace DALBEREX
         private AccountInfoSearchResult ProcessAccountInfoResponse(ParticipantIdentity participantIdentity,
                                                             ApplicationData appData, string accountNumber)
         {
-            ServiceStatus servcieCallStatus = null;
+            ServiceStatus serviceCallStatus = null;
             GetProfileResponse getProfileResponse = null;
             var response = new AccountInfoSearchResult();
             try
             {
-                getProfileResponse = InvokeDALBEREXAccountInfo(participantIdentity, appData.ClientIdentifier, accountNumber, out servcieCallStatus);
+                getProfileResponse = InvokeDALBEREXAccountInfo(participantIdentity, appData.ClientIdentifier, accountNumber, out serviceCallStatus);
                 // A participant is mapped only on success with a non-null profile. On success with
                 // a null profile, response.status stays at its default value.
-                if (servcieCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS))
+                if (serviceCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS))
                 {
                     if (getProfileResponse != null)
                     {
@@ -621,7 +621,7 @@ namespace DALBEREX
                     }
                 }
                 else
-                    response.status = servcieCallStatus;
+                    response.status = serviceCallStatus;
 
                 return response;
             }
@@ -1066,14 +1066,14 @@ namespace DALBEREX
         private DemographicsSearchResult ProcessDemographicsResponse(ParticipantIdentity participantIdentity,
                                                                         ApplicationData appData, string accountNumber)
         {
-            ServiceStatus servcieCallStatus = null;
+            ServiceStatus serviceCallStatus = null;
             GetProfileResponse getProfileResponse = null;
             var response = new DemographicsSearchResult();
             try
             {
-                getProfileResponse = InvokeDALBEREXDemographics(participantIdentity, appData.ClientIdentifier, accountNumber, out servcieCallStatus);
+                getProfileResponse = InvokeDALBEREXDemographics(participantIdentity, appData.ClientIdentifier, accountNumber, out serviceCallStatus);
 
-                if (servcieCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS))
+                if (serviceCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS))
                 {
                     if (getProfileResponse != null)
                     {
@@ -1131,7 +1131,7 @@ namespace DALBEREX
                     }
                 }
                 else
-                    response.status = servcieCallStatus;
+                    response.status = serviceCallStatus;
 
                 return response;
             }
@@ -1307,14 +1307,14 @@ namespace DALBEREX
         private PointBalanceSearchResult ProcessPointBalanceResponse(ParticipantIdentity participantIdentity,
                                                                     ApplicationData appData, string accountNumber)
         {
-            ServiceStatus servcieCallStatus = null;
+            ServiceStatus serviceCallStatus = null;
             GetPointBalanceResponse getPointBalanceResponse = null;
             var response = new PointBalanceSearchResult();
             try
             {
-                getPointBalanceResponse = InvokeDALBEREXPointBalance(participantIdentity, appData.ClientIdentifier, accountNumber, out servcieCallStatus);
+                getPointBalanceResponse = InvokeDALBEREXPointBalance(participantIdentity, appData.ClientIdentifier, accountNumber, out serviceCallStatus);
 
-                if (servcieCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS))
+                if (serviceCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS))
                 {
                     if (getPointBalanceResponse != null)
                     {
@@ -1350,11 +1350,11 @@ namespace DALBEREX
                             response.status = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
                         }
                         else
-                            response.status = servcieCallStatus;
+                            response.status = serviceCallStatus;
                     }
                 }
                 else
-                    response.status = servcieCallStatus;
+                    response.status = serviceCallStatus;
                 return response;
             }
             catch
