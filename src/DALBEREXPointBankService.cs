@@ -116,15 +116,14 @@ namespace DALBEREX
 
                 return status;
             }
-            catch (ArgumentException ex)
+            catch (ArgumentException)
             {
                 status = PopulateStatus(ErrorFields.FAIL, null, true);
                 status.DisplayMessage = responseErrorMessage;
                 return status;
             }
-            catch (Exception webEx)
+            catch (Exception)
             {
-                webEx.GetType().ToString();
                 throw;
             }
         }
@@ -223,7 +222,6 @@ namespace DALBEREX
                 {
                     if (action == "RedeemPoints" || action == "CancelPoints")
                     {
-                        UTF8Encoding utf8Encoding = new UTF8Encoding();
                         byte[] data = Encoding.UTF8.GetBytes(json);
                         httpWebRequest.ContentLength = data.Length;
                         httpWebRequest.Timeout = timeOut;
@@ -334,8 +332,6 @@ namespace DALBEREX
         /// </summary>
         private string getAccountParmValue(Collection<AccountParm> parms, string parmName)
         {
-            var searchparms = parms;
-
             string returnValue = string.Empty;
 
             IEnumerable<AccountParm> selParms = from ap in parms where ap.parmName != null && ap.parmName.ToUpper() == parmName.ToUpper() select ap;
@@ -507,7 +503,6 @@ namespace DALBEREX
                     // non-JSON branch of GetMarsStatusFromDALBEREXResponse.
                     using (WebResponse responseWithError = webException.Response)
                     {
-                        HttpWebResponse httpResponseWithError = (HttpWebResponse)responseWithError;
                         using (Stream errorStream = responseWithError.GetResponseStream())
                         {
                             using (StreamReader reader = new StreamReader(errorStream))
@@ -801,7 +796,6 @@ namespace DALBEREX
             serviceCallStatus = new ServiceStatus();
             string action = string.Empty;
             string response = string.Empty;
-            string pointProgram = string.Empty;
 
 
             try
@@ -842,7 +836,6 @@ namespace DALBEREX
                 {
                     using (WebResponse responseWithError = webException.Response)
                     {
-                        HttpWebResponse httpResponseWithError = (HttpWebResponse)responseWithError;
                         using (Stream errorStream = responseWithError.GetResponseStream())
                         {
                             using (StreamReader reader = new StreamReader(errorStream))
@@ -929,7 +922,6 @@ namespace DALBEREX
         private DemographicsSearchResult Demographics(ParticipantIdentity participantIdentity, ApplicationData appData, Obvifen.MMS.Entities.Performance.Interfaces.IEvent iEvent)
         {
             DemographicsSearchResult response = null;
-            string internalParticipantID = string.Empty;
             try
             {
                 bool isValid = true;
@@ -988,7 +980,6 @@ namespace DALBEREX
             serviceCallStatus = new ServiceStatus();
             string action = string.Empty;
             string response = string.Empty;
-            string pointProgram = string.Empty;
 
             try
             {
@@ -1026,7 +1017,6 @@ namespace DALBEREX
                 {
                     using (WebResponse responseWithError = webException.Response)
                     {
-                        HttpWebResponse httpResponseWithError = (HttpWebResponse)responseWithError;
                         using (Stream errorStream = responseWithError.GetResponseStream())
                         {
                             using (StreamReader reader = new StreamReader(errorStream))
@@ -1167,7 +1157,6 @@ namespace DALBEREX
         private PointBalanceSearchResult PointBalance(ParticipantIdentity participantIdentity, ApplicationData appData, Obvifen.MMS.Entities.Performance.Interfaces.IEvent iEvent)
         {
             PointBalanceSearchResult response = null;
-            string internalParticipantID = string.Empty;
             try
             {
                 bool isValid = true;
@@ -1228,7 +1217,6 @@ namespace DALBEREX
             serviceCallStatus = new ServiceStatus();
             string action = string.Empty;
             string response = string.Empty;
-            string pointProgram = string.Empty;
 
 
             try
@@ -1268,7 +1256,6 @@ namespace DALBEREX
                 {
                     using (WebResponse responseWithError = webException.Response)
                     {
-                        HttpWebResponse httpResponseWithError = (HttpWebResponse)responseWithError;
                         using (Stream errorStream = responseWithError.GetResponseStream())
                         {
                             using (StreamReader reader = new StreamReader(errorStream))
@@ -1674,7 +1661,6 @@ namespace DALBEREX
             string action = string.Empty;
             string response = string.Empty;
             string correlationText = string.Empty;
-            string pointProgram = string.Empty;
 
             try
             {
@@ -1712,7 +1698,6 @@ namespace DALBEREX
                 {
                     using (WebResponse responseWithError = webException.Response)
                     {
-                        HttpWebResponse httpResponseWithError = (HttpWebResponse)responseWithError;
                         using (Stream errorStream = responseWithError.GetResponseStream())
                         {
                             using (StreamReader reader = new StreamReader(errorStream))
