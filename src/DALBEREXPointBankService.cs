@@ -261,7 +261,7 @@ namespace DALBEREX
                 #endregion Log
             }
             #region WebException handling
-            catch (WebException webException)
+            catch (WebException)
             {
                 // WebException propagates so each Invoke* method can read the error body and map
                 // it to a status. A TimeoutException is logged and swallowed, and strResponse is
@@ -815,7 +815,7 @@ namespace DALBEREX
                 // JavaScriptSerializer.
                 response = CallDALBEREX(uri, action, "POST", token.AccessToken, JsonConvert.SerializeObject(cancelRequest), GetProgramCode(clientIdentifier));
                 cancelResponse = serializer.Deserialize<CancelOrderResponse>(response);
-                #endregion GetProfile
+                #endregion Profile Reward - Cancel Order
 
                 #region PopulateStatus - Success
                 serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
@@ -1677,7 +1677,7 @@ namespace DALBEREX
                 uri = ConfigurationManager.AppSettings["ProfileRewardsEndPoint"].Replace(ConfigurationManager.AppSettings["ProfileRewardsTextToReplace"], accountNumber);
                 response = CallDALBEREX(uri, action, "POST", token.AccessToken, JsonConvert.SerializeObject(redeemRequest), GetProgramCode(clientIdentifier));
                 profileRewardsResponse = serializer.Deserialize<ProfileRewardsResponse>(response);
-                #endregion GetProfile
+                #endregion ProfileRewards
 
                 #region PopulateStatus - Success
                 serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
