@@ -386,7 +386,7 @@ namespace DALBEREX
                 {
                     // Only the first detailed message is logged. Validation replaces the
                     // collection on each failed check, so it holds just the last failure.
-                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0].ToString(), Severity.Trace);
+                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0], Severity.Trace);
                 }
             }
             catch
@@ -667,7 +667,7 @@ namespace DALBEREX
                 }
                 else
                 {
-                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0].ToString(), Severity.Trace);
+                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0], Severity.Trace);
                 }
             }
             catch
@@ -933,7 +933,7 @@ namespace DALBEREX
                 }
                 else
                 {
-                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0].ToString(), Severity.Trace);
+                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0], Severity.Trace);
                 }
             }
             catch
@@ -1171,7 +1171,7 @@ namespace DALBEREX
                 }
                 else
                 {
-                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0].ToString(), Severity.Trace);
+                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0], Severity.Trace);
                 }
             }
             catch
@@ -1389,7 +1389,7 @@ namespace DALBEREX
                 }
                 else
                 {
-                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0].ToString(), Severity.Trace);
+                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0], Severity.Trace);
                 }
             }
             catch
@@ -1812,7 +1812,7 @@ namespace DALBEREX
                 }
                 else
                 {
-                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0].ToString(), Severity.Trace);
+                    EventServiceHelper.MakeLogEntry("Validation Failed", marsEvent, AppDomain.CurrentDomain.FriendlyName, response.status.DetailedMessage[0], Severity.Trace);
                 }
             }
             catch
@@ -2028,7 +2028,7 @@ namespace DALBEREX
                         if (parameters != null)
                             foreach (var item in parameters)
                             {
-                                message = message.Replace((string.Format("{0}", item.Key)), item.Value);
+                                message = message.Replace(item.Key, item.Value);
                                 message = message.Replace("{", "");
                                 message = message.Replace("}", "");
                             }
