@@ -8,7 +8,7 @@ using Xunit;
 namespace DALBEREX.Tests
 {
     /// <summary>
-    /// The rules, branches and error paths that the jobs rest on.
+    /// The rules, branches and error paths that the operations rest on.
     /// </summary>
     [Collection("DALBEREX service")]
     public class RuleTests

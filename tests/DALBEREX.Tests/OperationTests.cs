@@ -6,10 +6,10 @@ using Xunit;
 namespace DALBEREX.Tests
 {
     /// <summary>
-    /// One test a job, each through IPointsBankImpl against the service stand-in.
+    /// One test an operation, each through IPointsBankImpl against the service stand-in.
     /// </summary>
     [Collection("DALBEREX service")]
-    public class JobTests
+    public class OperationTests
     {
         const string Dev = "700100004:0d7e3f2a-4b6c-4d8e-9fa0-1b2c3d4e5f60";
         const string Eve = "700100005:1e8f4a3b-5c7d-4e9f-a0b1-2c3d4e5f6071";
