@@ -11,8 +11,6 @@ namespace DALBEREX.Tests
     [Collection("DALBEREX service")]
     public class OperationTests
     {
-        const string Dev = "700100004:0d7e3f2a-4b6c-4d8e-9fa0-1b2c3d4e5f60";
-        const string Eve = "700100005:1e8f4a3b-5c7d-4e9f-a0b1-2c3d4e5f6071";
         const string Finn = "700100006:2f9a5b4c-6d8e-4fa0-b1c2-3d4e5f607182";
         // A zero pooling balance, an empty points balance list and empty address, phone and email lists.
         const string Gus = "700100007:3a0b6c5d-7e9f-4ab1-c2d3-4e5f60718293";
@@ -73,27 +71,27 @@ namespace DALBEREX.Tests
         [Fact]
         public void RedeemPoints_takes_the_order_points_off_the_balance()
         {
-            decimal before = decimal.Parse(Host.Balance(Dev));
+            decimal before = decimal.Parse(Host.Balance(Host.Dev));
 
-            var result = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Dev));
+            var result = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Host.Dev));
 
             Assert.Equal(200, result.status.StatusCode);
             Assert.False(string.IsNullOrEmpty(result.transactionInformation.transactionReferenceCode));
             Assert.False(string.IsNullOrEmpty(result.transactionInformation.providerTransactionId));
-            Assert.Equal(before - 1500, decimal.Parse(Host.Balance(Dev)));
+            Assert.Equal(before - 1500, decimal.Parse(Host.Balance(Host.Dev)));
         }
 
         [Fact]
         public void CancelPoints_puts_the_order_points_back()
         {
-            decimal before = decimal.Parse(Host.Balance(Eve));
-            string orderId = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Eve)).transactionInformation.transactionReferenceCode;
+            decimal before = decimal.Parse(Host.Balance(Host.Eve));
+            string orderId = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Host.Eve)).transactionInformation.transactionReferenceCode;
 
-            var result = Host.Call((b, d) => b.CancelPoints(d), Host.Cancel(Eve, orderId));
+            var result = Host.Call((b, d) => b.CancelPoints(d), Host.Cancel(Host.Eve, orderId));
 
             Assert.Equal(200, result.status.StatusCode);
             Assert.Equal(orderId, result.transactionInformation.transactionReferenceCode);
-            Assert.Equal(before, decimal.Parse(Host.Balance(Eve)));
+            Assert.Equal(before, decimal.Parse(Host.Balance(Host.Eve)));
         }
 
         [Fact]

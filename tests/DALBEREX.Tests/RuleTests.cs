@@ -15,8 +15,6 @@ namespace DALBEREX.Tests
     {
         const string Ben = "700100002:5b1e0c3d-8f2a-4c6e-9d7b-1a2b3c4d5e6f";
         const string Carla = "700100003:9c4d2e1f-3a5b-4c7d-8e9f-0a1b2c3d4e5f";
-        const string Dev = "700100004:0d7e3f2a-4b6c-4d8e-9fa0-1b2c3d4e5f60";
-        const string Eve = "700100005:1e8f4a3b-5c7d-4e9f-a0b1-2c3d4e5f6071";
 
         readonly ServiceFixture fixture;
 
@@ -40,11 +38,11 @@ namespace DALBEREX.Tests
         [Fact]
         public void Redeem_validation_rejects_items_that_cannot_be_priced()
         {
-            var noItems = Host.Redeem(Dev);
+            var noItems = Host.Redeem(Host.Dev);
             noItems.redemptionDetails.items.Clear();
-            var fractionalQuantity = Host.Redeem(Dev);
+            var fractionalQuantity = Host.Redeem(Host.Dev);
             fractionalQuantity.redemptionDetails.items[0].itemInformation.quantity = "1.5";
-            var noPoints = Host.Redeem(Dev);
+            var noPoints = Host.Redeem(Host.Dev);
             noPoints.redemptionDetails.items[0].pricingInformation.billableComponents = new Collection<BillableComponent>
             {
                 new BillableComponent { componentName = "X_TAX", componentValue = "40" }
@@ -62,7 +60,7 @@ namespace DALBEREX.Tests
         [InlineData("MDSE", "MERCH")]
         public void Redeem_order_sums_the_P_components_times_quantity_in_the_category_of_the_source_code(string sourceCode, string category)
         {
-            var request = Host.Redeem(Dev);
+            var request = Host.Redeem(Host.Dev);
             var item = request.redemptionDetails.items[0];
             item.catalogInformation.sourceCode = sourceCode;
             item.pricingInformation.billableComponents[0].componentValue = "60";
@@ -82,7 +80,7 @@ namespace DALBEREX.Tests
         [Fact]
         public void Redeem_of_a_changed_order_sends_one_line_of_the_configured_category_for_the_point_amount()
         {
-            var request = Host.Redeem(Dev);
+            var request = Host.Redeem(Host.Dev);
             request.redemptionDetails.orderInformation.currentOrderId = "ORD-2";
             request.redemptionDetails.redemptionInformation.pointAmount = 250;
 
@@ -119,7 +117,7 @@ namespace DALBEREX.Tests
         {
             var unknownAccount = Host.Call((b, d) => b.AccountInfo(d), new ParticipantIdentity { accountIdentifier = "799999999" });
             var uncovered = Host.Call((b, d) => b.RedeemPoints(d), Host.Redeem(Carla));
-            var unknownOrder = Host.Call((b, d) => b.CancelPoints(d), Host.Cancel(Eve, "no-such-order"));
+            var unknownOrder = Host.Call((b, d) => b.CancelPoints(d), Host.Cancel(Host.Eve, "no-such-order"));
 
             Assert.Equal(400, unknownAccount.status.StatusCode);
             Assert.Equal("Failure", unknownAccount.status.StatusMessage);

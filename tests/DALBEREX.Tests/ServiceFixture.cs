@@ -52,6 +52,8 @@ namespace DALBEREX.Tests
     public static class Host
     {
         public const string Ann = "700100001:2737af86-e1c6-47ac-9c73-4d510dc75fdf";
+        public const string Dev = "700100004:0d7e3f2a-4b6c-4d8e-9fa0-1b2c3d4e5f60";
+        public const string Eve = "700100005:1e8f4a3b-5c7d-4e9f-a0b1-2c3d4e5f6071";
 
         public static T Call<T>(Func<IPointsBankImpl, ImplementationDataObject, T> operation, object methodData, string client = "TRAVEL")
         {
